@@ -388,7 +388,19 @@ namespace TWS_UserController
 		public CResult ChangeProfilesOutNumber(string guidUser, string numberFrom, string numberTo)
 		{
 			var returnResult = new CResult();
-
+			try
+			{
+				foreach (var prof in GetProfiles(guidUser).Where(p => p.OutNumber == numberFrom))
+				{
+					prof.OutNumber = numberTo;
+					SaveProfile(guidUser, prof).ThrowIfError();
+				}
+			}
+			catch (Exception ex)
+			{
+				returnResult.ErrorMessage = ex.Message;
+				CLogger.Error(ex);
+			}
 			return returnResult;
 		}
 
@@ -593,8 +605,7 @@ namespace TWS_UserController
 				{
 					returnResult.ErrorMessage = EError.InvalidPasswordFormat.ToString();
 				}
-
-				if (prof == null)
+				else if (prof == null)
 				{
 					returnResult.ErrorMessage = EError.InvalidProfile.ToString();
 				}
@@ -1061,6 +1072,15 @@ namespace TWS_UserController
 		public CResult<string> GetFile(string guid)
 		{
 			var result = new CResult<string>();
+			try
+			{
+				result = CContext.FilesStore.Get(guid);
+			}
+			catch (Exception ex)
+			{
+				result.ErrorMessage = ex.Message;
+				CLogger.Error(ex);
+			}
 			return result;
 		}
 

@@ -1,0 +1,10 @@
+namespace TWS_Constants
+{
+	public enum EError
+	{
+		NoError,
+		InvalidPasswordFormat,
+		InvalidProfile,
+		Exception,
+	}
+}

@@ -1,0 +1,10 @@
+namespace TWS_Constants
+{
+	public enum EGuidType
+	{
+		PhoneQueue,
+		Application,
+		Directory,
+		ContactsList,
+	}
+}

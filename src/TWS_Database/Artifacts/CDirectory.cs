@@ -1,0 +1,7 @@
+namespace TWS_Database.Artifacts
+{
+	public class CDirectory : CArtifact
+	{
+		public string Name { get; set; }
+	}
+}

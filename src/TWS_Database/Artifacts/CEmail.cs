@@ -1,0 +1,7 @@
+namespace TWS_Database.Artifacts
+{
+	public class CEmail
+	{
+		public string Value { get; set; }
+	}
+}

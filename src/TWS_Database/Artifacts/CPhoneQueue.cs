@@ -1,0 +1,6 @@
+namespace TWS_Database.Artifacts
+{
+	public class CPhoneQueue : CArtifact
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace TWS_Database.Artifacts
+{
+	public class CToken : CArtifact
+	{
+		public string UserGuid { get; set; }
+	}
+}

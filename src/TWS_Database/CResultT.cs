@@ -1,0 +1,7 @@
+namespace TWS_Database
+{
+	public class CResult<T> : CResult
+	{
+		public T Result { get; set; }
+	}
+}
