@@ -45,6 +45,7 @@ namespace TWS_Tests
 			Database.Save(new CCollaborationInfos { UserGuid = user.Guid, Username = "ada" });
 			Database.Save(new CPbxLink { DomainGuid = user.DomainGuid, PbxType = "Asterisk" });
 			Database.Save(new CUserPresence { UserGuid = user.Guid, Label = "Away" });
+			Database.Save(new CProfile { UserGuid = user.Guid, Name = "Work" });
 
 			var profile = User.GetProfile(token);
 
@@ -53,7 +54,7 @@ namespace TWS_Tests
 			Assert.Equal("dark", Assert.Single(profile.Parameters).Value);
 			Assert.Equal("Friends", Assert.Single(profile.ContactsLists).Name);
 			Assert.Equal("Bob", Assert.Single(profile.People).Firstname);
-			Assert.Empty(profile.Profiles);
+			Assert.Equal("Work", Assert.Single(profile.Profiles).Name);
 			Assert.Single(profile.CollaborationGuids);
 			Assert.Equal("Asterisk", profile.PbxType);
 			Assert.Equal(new[] { "TWS-CAL" }, profile.AuthorizedApplications);
