@@ -370,7 +370,7 @@ namespace TWS_UserController
 					.Where(p => p.Guid == guidProfile)
 					.FirstOrDefault();
 
-				if (profiledb != null && userdb != null && userdb.UserInfos != null)
+				if (profiledb != null && profiledb.UserGuid == guidUser && userdb != null && userdb.UserInfos != null)
 				{
 					CContext.Database.Update<CContact>(userdb.Guid, "UserInfos.ActiveProfileGuid", profiledb.Guid);
 					returnResult.Result = profiledb;
@@ -519,6 +519,11 @@ namespace TWS_UserController
 			var returnResult = new CResult<CProfile>();
 			try
 			{
+				var profiledb = CContext.Database.Queryable<CProfile>().Where(p => p.Guid == profile.Guid).FirstOrDefault();
+				if (profiledb != null && profiledb.UserGuid != guidUser)
+				{
+					throw new Exception("not_your_profile");
+				}
 				profile.UserGuid = guidUser;
 				returnResult = CContext.Database.Save(profile);
 				returnResult.ThrowIfError();
@@ -605,7 +610,7 @@ namespace TWS_UserController
 				{
 					returnResult.ErrorMessage = EError.InvalidPasswordFormat.ToString();
 				}
-				else if (prof == null)
+				else if (prof == null || prof.UserGuid != guidUser)
 				{
 					returnResult.ErrorMessage = EError.InvalidProfile.ToString();
 				}
@@ -667,7 +672,7 @@ namespace TWS_UserController
 					prof = CContext.Database.Queryable<CProfile>().Where(p => p.Guid == guidProfile).FirstOrDefault();
 				}
 
-				if (prof == null)
+				if (prof == null || prof.UserGuid != guidUser)
 				{
 					returnResult = EError.InvalidProfile;
 				}
@@ -706,7 +711,7 @@ namespace TWS_UserController
 			{
 				prof = CContext.Database.Queryable<CProfile>().Where(p => p.Guid == guidProfile).FirstOrDefault();
 
-				if (prof == null)
+				if (prof == null || prof.UserGuid != guidUser)
 				{
 					returnResult = EError.InvalidProfile;
 				}

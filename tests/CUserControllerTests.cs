@@ -183,6 +183,7 @@ namespace TWS_Tests
 			Assert.Equal(2, User.GetProfiles(user.Guid).Length);
 			Assert.Equal("cannot_delete_default_profile", User.DeleteProfile(user.Guid, defaultProfile.Guid).ErrorMessage);
 			Assert.Equal("not_your_profile", User.DeleteProfile(user.Guid, theirs.Guid).ErrorMessage);
+			Assert.Equal("not_your_profile", User.SaveProfile(user.Guid, theirs).ErrorMessage);
 			Assert.True(User.DeleteProfile(user.Guid, saved.Guid).Ok);
 			Assert.Equal(defaultProfile.Guid, Assert.Single(User.GetProfiles(user.Guid)).Guid);
 		}
@@ -201,6 +202,8 @@ namespace TWS_Tests
 			Assert.Equal(other.Guid, CTestContext.Load(user.Guid).UserInfos.ActiveProfileGuid);
 			Assert.Equal(other.Guid, User.GetActiveProfile(user.Guid).Guid);
 			Assert.Equal(defaultProfile.Guid, User.GetDefaultProfile(user.Guid).Guid);
+			var (stranger, _) = CTestContext.NewUser();
+			Assert.Null(User.SetActiveProfile(stranger.Guid, other.Guid).Result);
 		}
 
 		[Fact]
@@ -212,6 +215,7 @@ namespace TWS_Tests
 
 			Assert.Equal("InvalidPasswordFormat", User.SetOutNumberInProfile(user.Guid, active.Guid, "").ErrorMessage);
 			Assert.Equal("InvalidProfile", User.SetOutNumberInProfile(user.Guid, "unknown", "2002").ErrorMessage);
+			Assert.Equal("InvalidProfile", User.SetOutNumberInProfile("stranger", active.Guid, "2002").ErrorMessage);
 			Assert.Equal("1001", User.GetActualOutNumber(user.Guid));
 			Assert.True(User.SetOutNumberInProfile(user.Guid, active.Guid, "2002").Ok);
 			Assert.Equal("2002", User.GetActualOutNumber(user.Guid));
@@ -243,6 +247,7 @@ namespace TWS_Tests
 			var other = User.SaveProfile(user.Guid, new CProfile()).Result;
 
 			Assert.Equal(EError.InvalidProfile, User.AddRuleToProfile(user.Guid, "unknown", "r1"));
+			Assert.Equal(EError.InvalidProfile, User.AddRuleToProfile("stranger", other.Guid, "r1"));
 			foreach (var rule in new[] { "r1", "r2", "r3" })
 			{
 				User.AddRuleToProfile(user.Guid, "", rule);
@@ -250,6 +255,7 @@ namespace TWS_Tests
 			}
 			Assert.Equal(new[] { "r1", "r2", "r3" }, Profile(active.Guid).RulesGuids);
 
+			Assert.Equal(EError.InvalidProfile, User.RemoveRuleFromProfile("stranger", other.Guid, "r1"));
 			Assert.Equal(EError.NoError, User.RemoveRuleFromProfile(user.Guid, other.Guid, "r1"));
 			Assert.Equal(new[] { "r2", "r3" }, Profile(other.Guid).RulesGuids);
 			User.RemoveRuleFromAllProfile(user.Guid, "r2");
