@@ -1114,7 +1114,7 @@ namespace TWS_UserController
 					return returnResult;
 				}
 
-				if (userdb.Devices == null || userdb.Devices[0] == null)
+				if (userdb.Devices == null || userdb.Devices.Count == 0 || userdb.Devices[0] == null)
 				{
 					returnResult.ErrorMessage = "device_null";
 					return returnResult;
@@ -1153,6 +1153,7 @@ namespace TWS_UserController
 			catch (Exception ex)
 			{
 				CLogger.Error(ex);
+				returnResult.ErrorMessage = ex.Message;
 			}
 
 			return returnResult;

@@ -351,6 +351,9 @@ namespace TWS_Tests
 			Assert.Equal(only.Guid, User.GetDevicePbxLink(aloneToken).Result.PbxGuid);
 			Assert.Equal("token_null", User.GetDevicePbxLink("").ErrorMessage);
 			Assert.Equal("user_null", User.GetDevicePbxLink("unknown").ErrorMessage);
+			user.Devices.Clear();
+			Database.Save(user);
+			Assert.Equal("device_null", User.GetDevicePbxLink(token).ErrorMessage);
 		}
 	}
 }
