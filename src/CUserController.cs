@@ -182,7 +182,7 @@ namespace TWS_UserController
 					if (devicetoEdit != null)
 					{
 						devicetoEdit.Pass = newPassword;
-						CContext.Controllers.Contacts.Save(user, false);
+						CContext.Controllers.Contacts.Save(user, false).ThrowIfError();
 					}
 				}
 			}
@@ -255,12 +255,13 @@ namespace TWS_UserController
 						string newPasword = CTools.GeneratePassword(8);
 
 						result = CContext.Controllers.User.SetPassword(user.Guid, newPasword);
+						result.ThrowIfError();
 
 						var subject = LangHelper.GetString("NewPassword", user.UserInfos.Culture);
 						var body = LangHelper.GetString("YourNewPassword", user.UserInfos.Culture);
 						body = string.Format(body, newPasword);
 
-						CContext.Controllers.Actions.SendEmail(user.Guid, "", "", emailTo, "", subject, body, "");
+						CContext.Controllers.Actions.SendEmail(user.Guid, "", "", emailTo, "", subject, body, "").ThrowIfError();
 						result.InfoMessage = emailTo;
 					}
 					else
@@ -317,7 +318,7 @@ namespace TWS_UserController
 				{
 					if (collaborationInfosDB != null)
 					{
-						CContext.Database.Delete<CCollaborationInfos>(new string[] { collaborationInfosDB.Guid });
+						CContext.Database.Delete<CCollaborationInfos>(new string[] { collaborationInfosDB.Guid }).ThrowIfError();
 					}
 				}
 				else
@@ -327,7 +328,7 @@ namespace TWS_UserController
 						collaborationInfos.Guid = collaborationInfosDB.Guid;
 					}
 					collaborationInfos.UserGuid = user.Guid;
-					CContext.Database.Save(collaborationInfos);
+					CContext.Database.Save(collaborationInfos).ThrowIfError();
 				}
 			}
 			catch (Exception ex)
@@ -638,6 +639,10 @@ namespace TWS_UserController
 				if (prof != null && prof.UserGuid == guidUser && !prof.IsDefault)
 				{
 					returnResult = CContext.Database.Delete<CProfile>(new string[] { guidProfile });
+				}
+				else if (prof == null)
+				{
+					returnResult.ErrorMessage = EError.InvalidProfile.ToString();
 				}
 				else if (prof.UserGuid != guidUser)
 				{
